@@ -908,9 +908,9 @@ namespace Calculator
         {
             public void Compute(ref Stack<double> stack)
             {
-                // The top of the stack is the base and the value below it is the exponent.
-                double b = stack.Pop();
+                // The top of the stack is the exponent and the value below it is the base.
                 double exp = stack.Pop();
+                double b = stack.Pop();
                 stack.Push(Math.Pow(b, exp));
             }
         }
