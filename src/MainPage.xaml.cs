@@ -745,14 +745,7 @@ namespace Calculator
         {
             public void Compute(ref Stack<double> stack)
             {
-                double tmp;
-                // Degree mode scales the argument here too, as it does for sin.
-                if (Interpreter.Degrees)
-                    tmp = stack.Pop() * rad;
-                else
-                    tmp = stack.Pop();
-                stack.Push(Math.Sinh(tmp));
-                
+                stack.Push(Math.Sinh(stack.Pop()));
             }
         }
 
@@ -760,12 +753,7 @@ namespace Calculator
         {
             public void Compute(ref Stack<double> stack)
             {
-                double tmp;
-                if (Interpreter.Degrees)
-                    tmp = stack.Pop() * rad;
-                else
-                    tmp = stack.Pop();
-                stack.Push(Math.Cosh(tmp));
+                stack.Push(Math.Cosh(stack.Pop()));
             }
         }
 
@@ -773,12 +761,7 @@ namespace Calculator
         {
             public void Compute(ref Stack<double> stack)
             {
-                double tmp;
-                if (Interpreter.Degrees)
-                    tmp = stack.Pop() * rad;
-                else
-                    tmp = stack.Pop();
-                stack.Push(Math.Tanh(tmp));
+                stack.Push(Math.Tanh(stack.Pop()));
             }
         }
 
@@ -786,12 +769,7 @@ namespace Calculator
         {
             public void Compute(ref Stack<double> stack)
             {
-                double tmp;
-                if (Interpreter.Degrees)
-                    tmp = stack.Pop() * rad;
-                else
-                    tmp = stack.Pop();
-                stack.Push(1 / Math.Tanh(tmp));
+                stack.Push(1 / Math.Tanh(stack.Pop()));
             }
         }
 
@@ -799,8 +777,7 @@ namespace Calculator
         {
             public void Compute(ref Stack<double> stack)
             {
-                // Degree mode scales the result here too, as it does for asin.
-                stack.Push((Interpreter.Degrees ? deg : 1) * MainPage.Asinh(stack.Pop()));
+                stack.Push(MainPage.Asinh(stack.Pop()));
             }
         }
 
@@ -808,7 +785,7 @@ namespace Calculator
         {
             public void Compute(ref Stack<double> stack)
             {
-                stack.Push((Interpreter.Degrees ? deg : 1) * MainPage.Acosh(stack.Pop()));
+                stack.Push(MainPage.Acosh(stack.Pop()));
             }
         }
 
@@ -816,7 +793,7 @@ namespace Calculator
         {
             public void Compute(ref Stack<double> stack)
             {
-                stack.Push((Interpreter.Degrees ? deg : 1) * MainPage.Atanh(stack.Pop()));
+                stack.Push(MainPage.Atanh(stack.Pop()));
             }
         }
 
@@ -825,7 +802,7 @@ namespace Calculator
             public void Compute(ref Stack<double> stack)
             {
                 // 1 / x must lie in [-1, 1], so any |x| < 1 throws and shows "error".
-                stack.Push((Interpreter.Degrees ? deg : 1) * MainPage.Atanh(1 / stack.Pop()));
+                stack.Push(MainPage.Atanh(1 / stack.Pop()));
             }
         }
 
@@ -833,8 +810,8 @@ namespace Calculator
         {
             public void Compute(ref Stack<double> stack)
             {
-                // Casting truncates toward zero: -2.7 gives -2, where floor gives -3.
-                stack.Push((int)stack.Pop());
+                // Truncates toward zero: -2.7 gives -2, where floor gives -3.
+                stack.Push(Math.Truncate(stack.Pop()));
             }
         }
 
