@@ -193,7 +193,7 @@ namespace Calculator
             int sign;
             double x;
             if (xx < 0) { sign = -1; x = -xx; } else { sign = 1; x = xx; }
-            return (double)sign * Math.Log(x + Math.Sqrt(x * x + 1));
+            return sign * Math.Log(x + Math.Sqrt(x * x + 1));
         }
 
         public static double Acosh(double x)
