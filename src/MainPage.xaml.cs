@@ -907,12 +907,12 @@ namespace Calculator
         {
             public void Compute(ref Stack<double> stack)
             {
-                // Computes e to the power 1/b, with b below e on the stack: e = 8 and b = 3 give
+                // Computes x to the power 1/n, with n below x on the stack: x = 8 and n = 3 give
                 // 2.
-                double e = stack.Pop();
-                double b = stack.Pop();
+                double x = stack.Pop();
+                double n = stack.Pop();
                 
-                stack.Push(Math.Pow(e, 1/b));
+                stack.Push(Math.Pow(x, 1/n));
             }
         }
 
